@@ -13,8 +13,8 @@ public class MainWindow : Gtk.Window
 		// here.
 		this.Build ();
         this.GdkWindow.Title = "MonitoringApp";
-        // Set before loading so the backup code can reach this window; loading may call
-        // Application.Quit on a missing config.
+        // Set before loading so the backup code can reach this window; loading ends the
+        // process on a missing config.
         CreateMDDir.mainWindow = this;
         CreateMDDir.CreateMDDirForInit();
         

@@ -64,8 +64,8 @@ namespace MonitoringApp.Code.App
             else
             {
                 LogManager.WriteErrorLog("Load Configuration Fail,Is NUll.");
-                // Quit is called before Application.Run has started.
-                Gtk.Application.Quit();
+                // Application.Run has not started yet, so Quit would not end it: end the process here.
+                Environment.Exit(1);
             }
         }
 
