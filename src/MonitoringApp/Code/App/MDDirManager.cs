@@ -65,9 +65,8 @@ namespace MonitoringApp.Code.App
             TimeSpan subTime = DateTime.Now.Subtract(dir.LastWriteTime).Duration();
             if (subTime.Days > myConfig.BackupExpired)
             {
-                // An expired subfolder removes the contents of the raw BackupPath, not only that
-                // subfolder.
-                DeleteChildrenFolderAndFiles(myConfig.BackupPath);
+                // Only the expired subfolder goes; the rest of the backup stays.
+                dir.Delete(true);
             }
             else
             {
