@@ -241,7 +241,7 @@ namespace MonitoringApp.Controllers
 
             using (var context = new ConnectionToDB(builder.Options))
             {
-                var userQuery = context.Users.LastOrDefault();
+                var userQuery = context.Users.OrderBy(x => x.LoginTime).LastOrDefault();
 
                 if (userQuery != null)
                 {

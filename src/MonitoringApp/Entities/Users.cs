@@ -1,0 +1,16 @@
+using System;
+
+namespace MonitoringApp.Entities
+{
+    /// <summary>
+    /// One login: the email and password given, when it began and when it was logged out.
+    /// </summary>
+    public class Users
+    {
+        public int Id { get; set; }
+        public string Login { get; set; }
+        public string Password { get; set; }
+        public DateTime LoginTime { get; set; }
+        public DateTime? LogoutTime { get; set; }
+    }
+}
