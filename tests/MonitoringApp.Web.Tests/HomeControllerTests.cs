@@ -73,7 +73,9 @@ namespace MonitoringApp.Web.Tests
             Assert.Contains("<h1>Logowanie</h1>", page);
             using (var db = Db())
             {
-                Assert.Equal("Jan Kowalski", db.RegisterUsers.Single(u => u.Email == "jan@example.com").FullName);
+                var user = db.RegisterUsers.Single(u => u.Email == "jan@example.com");
+                Assert.Equal("Jan Kowalski", user.FullName);
+                Assert.DoesNotContain("secret1", user.Password + user.ConfirmPassword);
             }
         }
 
@@ -110,6 +112,7 @@ namespace MonitoringApp.Web.Tests
             {
                 var login = db.Users.Single();
                 Assert.Equal("jan@example.com", login.Login);
+                Assert.Null(login.Password);
                 Assert.True((DateTime.Now - login.LoginTime).TotalMinutes < 1);
             }
         }
@@ -142,13 +145,17 @@ namespace MonitoringApp.Web.Tests
         [Fact]
         public void SwitchingRunsCommandAndStoresStatus()
         {
-            var pin = Path.GetTempFileName();
+            // The panel runs the board's gpio utility, here the stand-in in stubs/.
+            var gpio = Directory.CreateTempSubdirectory().FullName;
+            Environment.SetEnvironmentVariable("GPIO_STUB_DIR", gpio);
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs")) + ":" + Environment.GetEnvironmentVariable("PATH"));
+            var pin = Path.Combine(gpio, "17");
 
-            var on = Get("/Home/SwitchPinOn?Command=" + Uri.EscapeDataString("echo 1 > " + pin));
+            var on = Get("/Home/SwitchPinOn");
             Assert.Contains("Swiatlo 1: wlaczone", on);
             Assert.Equal("1", File.ReadAllText(pin).Trim());
 
-            var off = Get("/Home/SwitchPinOff?Command=" + Uri.EscapeDataString("echo 0 > " + pin));
+            var off = Get("/Home/SwitchPinOff");
             Assert.Contains("Swiatlo 1: wylaczone", off);
             Assert.Equal("0", File.ReadAllText(pin).Trim());
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using MonitoringApp.Entities;
@@ -76,13 +77,15 @@ namespace MonitoringApp.Controllers
                     return View("View");
                 }
 
+                // Only a salted hash of the password is stored; the confirmation equals it.
+                var passwordHash = new PasswordHasher<RegisterUser>().HashPassword(registerUser, registerUser.Password);
                 context.Add(new RegisterUser
                         {
                             UserName = registerUser.UserName,
                             FullName = registerUser.FullName,
                             Email = registerUser.Email,
-                            Password = registerUser.Password,
-                            ConfirmPassword = registerUser.ConfirmPassword
+                            Password = passwordHash,
+                            ConfirmPassword = passwordHash
 
                         });
 
@@ -111,12 +114,12 @@ namespace MonitoringApp.Controllers
             {
                 var userQuery = context.RegisterUsers.FirstOrDefault(x => x.Email == user.Login);
 
-                if (userQuery != null && userQuery.Password == user.Password)
+                if (userQuery != null && user.Password != null && new PasswordHasher<RegisterUser>().VerifyHashedPassword(userQuery, userQuery.Password, user.Password) != PasswordVerificationResult.Failed)
                 {
+                    // The login is recorded without its password.
                     context.Add(new Users
                     {
                         Login = user.Login,
-                        Password = user.Password,
                         LoginTime = DateTime.Now
 
                     });
@@ -156,7 +159,7 @@ namespace MonitoringApp.Controllers
             return this.Ok(200);
         }
 
-        public ActionResult SwitchPinOn(string Command)
+        public ActionResult SwitchPinOn()
         {
             
             DbContextOptionsBuilder<ConnectionToDB> builder = new DbContextOptionsBuilder<ConnectionToDB>();
@@ -175,13 +178,14 @@ namespace MonitoringApp.Controllers
                    context.LightStatuses.Update(status);
                     context.SaveChanges();
                     
-                    var info = new ProcessStartInfo("/bin/bash", $"-c \"{Command}\"");
+                    // The board's GPIO utility drives pin 17; the request chooses no part of the command.
+                    var info = new ProcessStartInfo("gpio", new[] { "-g", "write", "17", "1" });
 
                     info.RedirectStandardOutput = true;
                     info.CreateNoWindow = true;
                     info.UseShellExecute = false;
 
-                    var process = Process.Start(info);
+                    using var process = Process.Start(info);
                     process.StandardOutput.ReadToEnd();
 
                     process.WaitForExit();
@@ -194,7 +198,7 @@ namespace MonitoringApp.Controllers
             return this.Ok(200);
         }
 
-        public ActionResult SwitchPinOff(string Command)
+        public ActionResult SwitchPinOff()
         {
          
             DbContextOptionsBuilder<ConnectionToDB> builder = new DbContextOptionsBuilder<ConnectionToDB>();
@@ -212,13 +216,14 @@ namespace MonitoringApp.Controllers
                     context.Update(status);
                     context.SaveChanges();
                    
-                    var info = new ProcessStartInfo("/bin/bash", $"-c \"{Command}\"");
+                    // The board's GPIO utility drives pin 17; the request chooses no part of the command.
+                    var info = new ProcessStartInfo("gpio", new[] { "-g", "write", "17", "0" });
 
                     info.RedirectStandardOutput = true;
                     info.CreateNoWindow = true;
                     info.UseShellExecute = false;
                    
-                    var process = Process.Start(info);
+                    using var process = Process.Start(info);
                     process.StandardOutput.ReadToEnd();
 
                     process.WaitForExit();

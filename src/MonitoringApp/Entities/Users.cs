@@ -3,7 +3,7 @@ using System;
 namespace MonitoringApp.Entities
 {
     /// <summary>
-    /// One login: the email and password given, when it began and when it was logged out.
+    /// One login: the email given (its password is bound from the form, not stored), when it began and when it was logged out.
     /// </summary>
     public class Users
     {
