@@ -105,17 +105,27 @@ namespace MonitoringApp.Tests
         {
             var root = Folders.NewRoot();
             var old = Directory.CreateDirectory(Path.Combine(root, "old", "day"));
-            Directory.CreateDirectory(Path.Combine(root, "fresh"));
+            // A folder whose own time is old stays while a folder in it is fresh.
+            var fresh = Directory.CreateDirectory(Path.Combine(root, "fresh", "day"));
             File.WriteAllText(Path.Combine(root, "today.txt"), "today");
-            Directory.SetLastWriteTime(old.FullName, DateTime.Now.AddDays(-40));
-            Directory.SetLastWriteTime(old.Parent.FullName, DateTime.Now.AddDays(-40));
-            Configuration.ConfigLst = new List<MyConfig> { new MyConfig { BackupPath = root, BackupExpired = 30 } };
+            // A dated BackupPath is pruned under the root its placeholders leave, here wholly expired.
+            var dated = Directory.CreateDirectory(Path.Combine(Folders.NewRoot(), "2025", "1", "1"));
+            foreach (var dir in new[] { old, old.Parent, fresh.Parent, new DirectoryInfo(root), dated, dated.Parent, dated.Parent.Parent, dated.Parent.Parent.Parent })
+            {
+                Directory.SetLastWriteTime(dir.FullName, DateTime.Now.AddDays(-40));
+            }
+            Configuration.ConfigLst = new List<MyConfig>
+            {
+                new MyConfig { BackupPath = root, BackupExpired = 30 },
+                new MyConfig { BackupPath = Path.Combine(dated.Parent.Parent.Parent.FullName, "{Y}", "{M}", "{D}"), BackupExpired = 30 },
+            };
 
             MDDirManager.DeleteBackupExpiredDirs();
 
             Assert.False(Directory.Exists(old.Parent.FullName));
-            Assert.True(Directory.Exists(Path.Combine(root, "fresh")));
+            Assert.True(Directory.Exists(fresh.FullName));
             Assert.True(File.Exists(Path.Combine(root, "today.txt")));
+            Assert.False(Directory.Exists(dated.Parent.Parent.FullName));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Timers;
 using MonitoringApp.Custom;
 
@@ -34,20 +35,19 @@ namespace MonitoringApp.Code.App
             }
             foreach (var myConfig in Configuration.ConfigLst)
             {
-                if (!Directory.Exists(myConfig.BackupPath))
-                {
-                    continue;
-                }
                 // Placeholders are stripped to find the root, so "/bk/{Y}/{M}" becomes "/bk//";
                 // only backslashes are trimmed from the end.
                 DirectoryInfo rootDir = new DirectoryInfo(myConfig.BackupPath.Replace("{Y}", string.Empty).Replace("{M}", string.Empty).Replace("{D}", string.Empty).TrimEnd('\\'));
-                // Age is measured from the folder's last write time, not from the dated name.
-                TimeSpan subTime = DateTime.Now.Subtract(rootDir.LastWriteTime).Duration();
+                if (!rootDir.Exists)
+                {
+                    continue;
+                }
+                // Age is measured from the newest write within the folder, not from the dated name.
+                TimeSpan subTime = DateTime.Now.Subtract(LastWriteTimeWithin(rootDir)).Duration();
                 if (subTime.Days > myConfig.BackupExpired)
                 {
-                    // Removes the contents of the raw BackupPath, placeholders included, not the
-                    // stripped root.
-                    DeleteChildrenFolderAndFiles(myConfig.BackupPath);
+                    // Nothing in the root is fresh: its whole contents go.
+                    DeleteChildrenFolderAndFiles(rootDir.FullName);
                 }
                 else
                 {
@@ -62,10 +62,11 @@ namespace MonitoringApp.Code.App
 
         public static void DeleteBackupExpiredDirs(DirectoryInfo dir, MyConfig myConfig)
         {
-            TimeSpan subTime = DateTime.Now.Subtract(dir.LastWriteTime).Duration();
+            TimeSpan subTime = DateTime.Now.Subtract(LastWriteTimeWithin(dir)).Duration();
             if (subTime.Days > myConfig.BackupExpired)
             {
-                // Only the expired subfolder goes; the rest of the backup stays.
+                // Only the expired subfolder goes, and only when nothing in it is fresh; the rest
+                // of the backup stays.
                 dir.Delete(true);
             }
             else
@@ -76,6 +77,15 @@ namespace MonitoringApp.Code.App
                     DeleteBackupExpiredDirs(subDir, myConfig);
                 }
             }
+        }
+
+        /// <summary>
+        /// The newest write time of dir and of everything under it: a folder gets no new write
+        /// time while only its nested folders are written.
+        /// </summary>
+        private static DateTime LastWriteTimeWithin(DirectoryInfo dir)
+        {
+            return dir.GetFileSystemInfos("*", SearchOption.AllDirectories).Select(p => p.LastWriteTime).Concat(new[] { dir.LastWriteTime }).Max();
         }
 
         public static void CopyFolder(string sPath,string dPath)
