@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using MonitoringApp.Code.App;
 using MonitoringApp.Custom;
@@ -65,6 +66,13 @@ namespace MonitoringApp.Tests
             Folders.WaitUntil(() => !File.Exists(Path.Combine(root, "Watch", "new.txt")), 10);
             AssertMoved(root, "new.txt");
             Assert.Equal("new", File.ReadAllText(Path.Combine(root, "Target", "new.txt")));
+
+            // A file still being written moves only when complete.
+            var writer = Process.Start("sh", "-c \"for i in 1 2 3 4 5; do echo line$i; sleep 0.3; done > '" + Path.Combine(root, "Watch", "slow.txt") + "'\"");
+            writer.WaitForExit();
+            Folders.WaitUntil(() => !File.Exists(Path.Combine(root, "Watch", "slow.txt")), 10);
+            Assert.Equal(5, File.ReadAllLines(Path.Combine(root, "Target", "slow.txt")).Length);
+            Assert.Equal(5, File.ReadAllLines(Path.Combine(Today(root), "slow.txt")).Length);
 
             var outside = Path.Combine(root, "album");
             Directory.CreateDirectory(outside);

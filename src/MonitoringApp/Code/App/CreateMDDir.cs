@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Timers;
 using MonitoringApp.Custom;
 using System.IO;
@@ -17,6 +19,10 @@ namespace MonitoringApp.Code.App
         /// </summary>
         public static object obj = new object();
         public static MainWindow mainWindow;
+        /// <summary>
+        /// Holds the watchers for the life of the program, so none is collected while it watches.
+        /// </summary>
+        private static List<FileSystemWatcher> watchers = new List<FileSystemWatcher>();
         public static void CreateMDDirForInit()
         {
             var lst = Configuration.ConfigLst;
@@ -100,8 +106,8 @@ namespace MonitoringApp.Code.App
 
         static void CreateImmediateDir(MyConfig myConfig)
         {
-            // The watcher is held only by its event handlers and the local variable.
             FileSystemWatcher watcher = new FileSystemWatcher();
+            watchers.Add(watcher);
             watcher.Path = myConfig.Path;
             watcher.EnableRaisingEvents = true;
             watcher.IncludeSubdirectories = myConfig.IncludeSubdirectories;
@@ -134,9 +140,9 @@ namespace MonitoringApp.Code.App
                 {
                     return;
                 }
-                // The first config whose Path is a plain string prefix wins, so "/data" also
-                // matches "/data2/x"; list order decides overlaps.
-                var currentConfig = Configuration.ConfigLst.FirstOrDefault(p => e.FullPath.StartsWith(p.Path));
+                // The first config whose Path holds the event's path wins ("/data" does not match
+                // "/data2/x"); list order decides overlaps.
+                var currentConfig = Configuration.ConfigLst.FirstOrDefault(p => e.FullPath.StartsWith(p.Path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar));
                 if (currentConfig == null)
                 {
                     LogManager.WriteErrorLog("Can't find MDDir's Path in ConfigLst.myConfig is NULL.");
@@ -146,6 +152,15 @@ namespace MonitoringApp.Code.App
                 //获取createTarget目录名
                 var backupPath = MDDirManager.GetDirDateString(currentConfig.BackupPath);
                 var targetPath = MDDirManager.GetDirDateString(currentConfig.TargetPath);
+
+                // The event can come while a file is still being written: wait until its length
+                // holds for a second, so that it is copied and removed only when complete.
+                long length = -1;
+                while (File.Exists(e.FullPath) && new FileInfo(e.FullPath).Length != length)
+                {
+                    length = new FileInfo(e.FullPath).Length;
+                    Thread.Sleep(1000);
+                }
 
                 //判断路径类型
                 if (File.Exists(e.FullPath))
@@ -165,9 +180,10 @@ namespace MonitoringApp.Code.App
 
                         var backupFilePath = Path.Combine(backupPath, e.Name);
                         // e.Name is relative to the watched folder, so with subdirectories it can
-                        // contain a folder part, and that subfolder is not created under the dated
-                        // folders.
+                        // contain a folder part, which is made under the dated folders.
                         var targetFilePath = Path.Combine(targetPath, e.Name);
+                        Directory.CreateDirectory(Path.GetDirectoryName(backupFilePath));
+                        Directory.CreateDirectory(Path.GetDirectoryName(targetFilePath));
                         //复制文件到备份目录
                         lock (obj)
                         {
