@@ -83,8 +83,7 @@ namespace MonitoringApp.Code.App
                             || !line.Contains("]"))
                         {
                             // A skipped line also leaves lineIndex unchanged, so later error
-                            // messages and the first-line test refer to counted lines, not file
-                            // lines.
+                            // messages refer to counted lines, not file lines.
                             LogManager.WriteErrorLog(string.Format("Config Error:'[' OR ']' Not Exist.At Line {0}.", lineIndex));
                             continue;
                         }
@@ -99,9 +98,9 @@ namespace MonitoringApp.Code.App
                         // splits, so values may contain colons.
                         line = line.Substring(line.IndexOf(':') + 1).Trim(']').Trim('[').Trim('\'');
                         string[] configArry = line.Split(',');
-                        // The first counted line creates one MyConfig per value; every later line
-                        // must have no more values than that, since it indexes into the list.
-                        SetConfig(nameArray, configLst, configArry,lineIndex==1);
+                        // The first line that fills the list creates one MyConfig per value; every
+                        // later line must have no more values than that, since it indexes into the list.
+                        SetConfig(nameArray, configLst, configArry,configLst.Count==0);
                         ++lineIndex;
                     }
                 }
