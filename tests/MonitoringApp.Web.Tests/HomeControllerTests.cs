@@ -143,7 +143,7 @@ namespace MonitoringApp.Web.Tests
         }
 
         [Fact]
-        public void SwitchingRunsCommandAndStoresStatus()
+        public void SwitchingDrivesPinAndStoresStatus()
         {
             // The panel runs the board's gpio utility, here the stand-in in stubs/.
             var gpio = Directory.CreateTempSubdirectory().FullName;

@@ -3,7 +3,8 @@ using System;
 namespace MonitoringApp.Entities
 {
     /// <summary>
-    /// One login: the email given (its password is bound from the form, not stored), when it began and when it was logged out.
+    /// One login: the email given (its password is bound from the form, not stored), when it
+    /// began and when it was logged out.
     /// </summary>
     public class Users
     {
