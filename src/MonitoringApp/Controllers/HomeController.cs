@@ -73,7 +73,7 @@ namespace MonitoringApp.Controllers
                 if (context.RegisterUsers.Any(x => x.Email == registerUser.Email))
                 {
                     ViewBag.StatusMessage = true;
-                    ViewBag.Message = string.Format($"Podany Email znajduje sie juz w bazie danych");
+                    ViewBag.Message = "Podany Email znajduje sie juz w bazie danych";
                     return View("View");
                 }
 
@@ -130,7 +130,7 @@ namespace MonitoringApp.Controllers
                 }
 
                 ViewBag.LoginStatus = true;
-                ViewBag.Message = string.Format($"Email lub haslo jest nieprawidlowe");
+                ViewBag.Message = "Email lub haslo jest nieprawidlowe";
                 
                 return View("Index");
             }

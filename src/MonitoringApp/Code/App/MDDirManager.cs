@@ -33,7 +33,7 @@ namespace MonitoringApp.Code.App
             {
                 return;
             }
-            foreach (var myConfig in Configuration.ConfigLst)
+            foreach (var myConfig in lst)
             {
                 // Placeholders are stripped to find the root, so "/bk/{Y}/{M}" becomes "/bk//";
                 // only backslashes are trimmed from the end.
